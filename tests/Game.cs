@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using StandIn;
+using Xunit;
+
+// The mods keep settings in statics and the stand-in game a current data folder: one game at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>The stand-in game with both mods built beside the tests.</summary>
+    public static class Game
+    {
+        public static string NewDataFolder() => Directory.CreateTempSubdirectory("mods-data").FullName;
+
+        public static string ModConfigFile(string dataPath, string filename) => Path.Combine(dataPath, "ModConfig", filename);
+
+        /// <summary>Starts the game on the data folder, the settings files written there first where given.</summary>
+        public static GameServer Start(string dataPath = null, string bolaConfig = null, string firewoodConfig = null)
+        {
+            dataPath ??= NewDataFolder();
+            Directory.CreateDirectory(Path.Combine(dataPath, "ModConfig"));
+            if (bolaConfig != null) File.WriteAllText(ModConfigFile(dataPath, "BolaConfig.json"), bolaConfig);
+            if (firewoodConfig != null) File.WriteAllText(ModConfigFile(dataPath, "seasonedfirewood_config.json"), firewoodConfig);
+            string modFolder(string project) => Path.Combine(AppContext.BaseDirectory, "../../../..", project, "bin");
+            return new GameServer(dataPath, modFolder("001_Bola"), modFolder("002_fseasonedfirewood"));
+        }
+    }
+}
