@@ -42,7 +42,8 @@ namespace Tests
         public static void ThrowAndLand(GameServer game, ServerPlayer thrower)
         {
             thrower.UseHeldItem(0.5f);
-            while (game.World.LoadedEntities.Exists(entity => entity is EntityThrownBola)) game.Tick();
+            for (var tick = 0; tick < 100 && game.World.LoadedEntities.Exists(entity => entity is EntityThrownBola); tick++) game.Tick();
+            Assert.DoesNotContain(game.World.LoadedEntities, entity => entity is EntityThrownBola);
         }
     }
 }

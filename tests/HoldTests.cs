@@ -26,6 +26,15 @@ namespace Tests
             return target;
         }
 
+        /// <summary>A player joined 3 blocks ahead, riding the mount.</summary>
+        private static ServerPlayer Rider(GameServer game, string playerUid, Entity mount)
+        {
+            var rider = game.JoinPlayer(playerUid);
+            rider.Entity.ServerPos.Z = 3;
+            rider.Entity.TryMount(mount.GetBehavior<EntityBehaviorRideable>().Seats[0]);
+            return rider;
+        }
+
         [Fact]
         public void HeldCreatureIsFrozenCountsDownAndIsFreedWithItsValuesRestored()
         {
@@ -74,10 +83,7 @@ namespace Tests
         {
             var game = Start();
             var thrower = Thrower(game);
-            var mount = game.Spawn("game:mount", 3);
-            var rider = game.JoinPlayer("rider");
-            rider.Entity.ServerPos.Z = 3;
-            rider.Entity.TryMount(mount.GetBehavior<EntityBehaviorRideable>().Seats[0]);
+            var rider = Rider(game, "rider", game.Spawn("game:mount", 3));
             ThrowAndLand(game, thrower);
             game.Tick();
             Assert.Null(rider.Entity.MountedOn);
@@ -89,10 +95,7 @@ namespace Tests
         {
             var game = Start();
             var thrower = Thrower(game);
-            var mount = game.Spawn("game:mount", 10);
-            var target = game.JoinPlayer("target");
-            target.Entity.ServerPos.Z = 3;
-            target.Entity.TryMount(mount.GetBehavior<EntityBehaviorRideable>().Seats[0]);
+            var target = Rider(game, "target", game.Spawn("game:mount", 10));
             ThrowAndLand(game, thrower);
             target.Entity.Controls.TriesToMove = target.Entity.Controls.LeftMouseDown = true;
             game.Tick();
