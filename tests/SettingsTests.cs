@@ -62,11 +62,17 @@ namespace Tests
         }
 
         [Fact]
-        public void FirewoodConfigThatIsNotJsonGivesDefaultsAndLogsAnError()
+        public void FirewoodConfigThatIsNotJsonOrIsClearedGivesDefaults()
         {
             var game = Start(firewoodConfig: "{ broken");
             Assert.Contains(game.Api.Logger.Lines, line => line.StartsWith("[Error] [SeasonedFirewood] Error loading config"));
             Assert.Equal(96, ModSystemFirewoodConfigurable.Config.PreparedFirewoodCuringHours);
+
+            foreach (var cleared in new[] { "", "null" })
+            {
+                Start(firewoodConfig: cleared);
+                Assert.Equal(96, ModSystemFirewoodConfigurable.Config.PreparedFirewoodCuringHours);
+            }
         }
     }
 }

@@ -276,7 +276,7 @@ namespace Bola
                     Bolaed = 0;
                     AccumulatedTime = 0;
                     // If the attacker doesn't exist or the entity is a player, return us early
-                    if (attacker == null || player is EntityPlayer)
+                    if (attacker == null || entity is EntityPlayer)
                     {
                         return;
                     }

@@ -64,9 +64,9 @@ namespace fseasonedfirewood
                 try
                 {
                     string json = File.ReadAllText(configPath);
-                    // Missing keys keep the class defaults. A file holding only "null" yields a
-                    // null Config, which the catch does not cover.
-                    Config = JsonConvert.DeserializeObject<FirewoodConfig>(json);
+                    // Missing keys keep the class defaults; an empty file or one holding only
+                    // "null" gives the defaults.
+                    Config = JsonConvert.DeserializeObject<FirewoodConfig>(json) ?? new FirewoodConfig();
                     api.Logger.Event("[SeasonedFirewood] Loaded config from file.");
                 }
                 catch (Exception e)
