@@ -1,6 +1,6 @@
 // Stand-in of the game's host: it loads the mods from their folders and runs them on one server
-// and one remote client, in the steps of the design, and no more. No rendering, sound, real
-// physics or real AI.
+// and one remote client, in the order a game starts and runs them, and no more. No rendering,
+// sound, real physics or real AI.
 using System;
 using System.Collections.Generic;
 using System.IO;
