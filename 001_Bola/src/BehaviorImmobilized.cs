@@ -21,7 +21,7 @@ namespace Bola
         private IPlayer? player;
         private EntityAgent? playeragent;
         private bool unbolaingByPlayer;
-        public bool wasUnroped;
+        public bool wasRoped;
         public bool playerDamageLogOnce;
 
         public bool GenerationGrabbedOnce
@@ -155,21 +155,21 @@ namespace Bola
         /// </summary>
         private void CheckIfTrappable()
         {
-            var bht = entity.Attributes.GetTreeAttribute("trappable");
-            bool checkTrapChance = false;
-            if (bht != null
-             && bht.TryGetFloat("trapChance") is float chance
+            var trappable = entity.Attributes.GetTreeAttribute("trappable");
+            bool hasTrapChance = false;
+            if (trappable != null
+             && trappable.TryGetFloat("trapChance") is float chance
              && chance > 0)
             {
-                checkTrapChance = true;
+                hasTrapChance = true;
             }
             if (entity.Attributes.GetAttribute("trapChance") is IAttribute iAtt
              && iAtt.GetValue() is float val
              && val > 0)
             {
-                checkTrapChance = true;
+                hasTrapChance = true;
             }
-            if (entity.Code.Path.Contains("baby") || checkTrapChance)
+            if (entity.Code.Path.Contains("baby") || hasTrapChance)
             {
                 generationToSetOnBolaed = 5;
             }
@@ -235,7 +235,7 @@ namespace Bola
                 {
                     // Riders get a message before being unmounted, since otherwise they could
                     // still steer the held mount.
-                    foreach (IMountableSeat seat in ((EntityBehaviorSeatable)entity.GetBehavior<EntityBehaviorRideable>()).Seats)
+                    foreach (IMountableSeat seat in entity.GetBehavior<EntityBehaviorRideable>().Seats)
                     {
                         if (seat is not null)
                         {
@@ -269,7 +269,7 @@ namespace Bola
                     // Resets duration to the untied value, since a tied hold may have raised it.
                     BolaedDuration = bolaConfig!.immobilizationTime;
                     IsRoped = false;
-                    wasUnroped = false;
+                    wasRoped = false;
                     playerDamageLogOnce = false;
                     GenerationGrabbedOnce = false;
                     hitsDelivered = 0;
@@ -356,7 +356,7 @@ namespace Bola
             if (IsRoped)
             {
                 BolaedDuration = bolaConfig!.tiedImmobilizationTime;
-                wasUnroped = true;
+                wasRoped = true;
                 // Lifts a tied creature stuck against a wall by 1.5 blocks.
                 if (entity.CollidedHorizontally)
                 {
